@@ -4,7 +4,7 @@ using System;
 
 namespace Dart.PowerTCP.Ftp
 {
-    public class Ftp
+    internal class Ftp
     {
     }
 }

@@ -13,7 +13,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-    public class OleDbConnection : IDisposable
+    internal class OleDbConnection : IDisposable
     {
         internal SqliteConnection sqlConn;
 
@@ -79,7 +79,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbCommand : IDisposable
+    internal class OleDbCommand : IDisposable
     {
         public OleDbConnection Connection;
         public string CommandText;
@@ -166,7 +166,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbDataReader : IDisposable
+    internal class OleDbDataReader : IDisposable
     {
         private string[] sNames;
         private ArrayList alRows = new ArrayList();
@@ -255,7 +255,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public class OleDbDataAdapter
+    internal class OleDbDataAdapter
     {
         public OleDbCommand SelectCommand;
 

@@ -5,7 +5,7 @@ using System;
 
 namespace Microsoft.Win32
 {
-    public class RegistryKey
+    internal class RegistryKey
     {
         private string sKeyName;
 

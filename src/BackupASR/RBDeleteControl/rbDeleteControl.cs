@@ -1042,7 +1042,7 @@ namespace RBDeleteControl
                                         "FullCatalog.[Restore], FullCatalog.Status, FullCatalog.Attributes, FullCatalog.Filename, FullCatalog.StoreMethod, " +
                                         "FullCatalog.StoreName, FullCatalog.LongPathID, FullCatalog.OrigSize, FullCatalog.PrepSize, FullCatalog.TrfResult, " +
                                         "FullCatalog.PrepResult, FullCatalog.Patch, FullCatalog.FullPFolder, LongPaths.LongPath, " +
-                                        "IIF(IsNull([LongPaths.LongPath]),[FullCatalog.Filename],[LongPaths.LongPath]) AS OrigName, SetNames.Name AS SetName, " +
+                                        "IIF(IsNull(LongPaths.[LongPath]),FullCatalog.[Filename],LongPaths.[LongPath]) AS OrigName, SetNames.Name AS SetName, " +
                                         "FullCatalog.SubFolder, FullCatalog.EncryptMethod, FullCatalog.Plugin, FullCatalog.ModifiedDate, " +
                                         "FullCatalog.PatchName, FullCatalog.DependentFolder, FullCatalog.BackupLocation ";
                         }
