@@ -242,8 +242,10 @@ namespace RBDeleteControl.Tests
             tcpFree.Stop();
             Root = Path.Combine(Path.GetTempPath(), "rbtest-ftp-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
-            prcServer = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + Port + " -d " + Root + " -u rbuser -P rbpass -w") { UseShellExecute = false, RedirectStandardError = true });
-            prcServer.ErrorDataReceived += delegate { };
+            ProcessStartInfo psiServer = new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + Port + " -d " + Root + " -u rbuser -P rbpass -w");
+            psiServer.UseShellExecute = false;
+            psiServer.RedirectStandardError = true;
+            prcServer = Process.Start(psiServer);
             prcServer.BeginErrorReadLine();
             for (int i = 0; i < 100; i++)
             {
