@@ -45,26 +45,35 @@ namespace RBDeleteControl.Tests
         {
             using (FtpServer ftpServer = new FtpServer())
             {
-                string sClientDB = SearchTests.NewSearchCatalog();
+                string sClientDB = SearchTests.NewSearchCatalog("DLog", "TRUE");
+                TestCatalog.AddLongPathFiles(sClientDB, 0);
                 TestCatalog.Exec(sClientDB, "UPDATE Preferences SET FTPPort = '" + ftpServer.Port + "'");
                 string sFile1 = ftpServer.Stored(1, 1);
                 string sFile2 = ftpServer.Stored(2, 2);
                 string sFile5 = ftpServer.Stored(1, 5);
+                string sFile8 = ftpServer.Stored(1, 8);
+                string sFile9 = ftpServer.Stored(1, 9);
                 long lngLog = TestCatalog.LogLength();
                 rbDeleteControl dlg = TestCatalog.Open("OK");
                 SearchTests.Search(dlg, "*.*", "All", false);
                 TestCatalog.FileNode(dlg, 1).Checked = true;
                 TestCatalog.FileNode(dlg, 2).Checked = true;
                 TestCatalog.FileNode(dlg, 3).Checked = true;
+                TestCatalog.FileNode(dlg, 8).Checked = true;
+                TestCatalog.FileNode(dlg, 9).Checked = true;
 
                 TestCatalog.Click(dlg, "btnDelete");
                 Assert.False(File.Exists(sFile1));
                 Assert.False(File.Exists(sFile2));
                 Assert.True(File.Exists(sFile5));
+                // the bases of the patch and of the volume are found by their long path ID and named by it
+                Assert.False(File.Exists(sFile8));
+                Assert.False(File.Exists(sFile9));
+                Assert.Contains("SELECT * FROM LongPaths WHERE PathID = 7", TestCatalog.LogSince(lngLog));
                 Assert.Equal("3", TestCatalog.Marked(sClientDB));
-                Assert.Equal("5,4,3", TestCatalog.Listed(dlg, false));
+                Assert.Equal("5,4,3,7", TestCatalog.Listed(dlg, false));
                 Assert.Contains("Error in deleting C:\\Docs\\image.png (file3.rb)", TestCatalog.LogSince(lngLog));
-                Assert.Equal("2 files deleted", TestCatalog.Find(dlg, "lblStatus").Text);
+                Assert.Equal("4 files deleted", TestCatalog.Find(dlg, "lblStatus").Text);
                 Assert.Empty(TestCatalog.Boxes);
                 TestCatalog.Close(dlg);
             }
@@ -94,17 +103,23 @@ namespace RBDeleteControl.Tests
         {
             using (FtpServer ftpServer = new FtpServer())
             {
-                string sClientDB = SearchTests.NewSearchCatalog();
+                string sClientDB = SearchTests.NewSearchCatalog("DLog", "TRUE");
+                TestCatalog.AddLongPathFiles(sClientDB, -1);
                 TestCatalog.Exec(sClientDB, "UPDATE Preferences SET FTPPort = '" + ftpServer.Port + "'; UPDATE [Catalog] SET [Delete] = -1 WHERE ID IN (1, 2)");
                 string sFile1 = ftpServer.Stored(1, 1);
                 string sFile2 = ftpServer.Stored(2, 2);
                 string sFile5 = ftpServer.Stored(1, 5);
+                string sFile8 = ftpServer.Stored(1, 8);
+                long lngLog = TestCatalog.LogLength();
 
                 rbDeleteControl rbSilent = new rbDeleteControl(true, "");
                 rbSilent.Start_Restore();
                 Assert.False(File.Exists(sFile1));
                 Assert.False(File.Exists(sFile2));
                 Assert.True(File.Exists(sFile5));
+                // a marked long path with no Filename, and its patch base
+                Assert.False(File.Exists(sFile8));
+                Assert.Contains("SELECT * FROM LongPaths WHERE PathID = 7", TestCatalog.LogSince(lngLog));
                 Assert.Equal("", TestCatalog.Marked(sClientDB));
                 Assert.Equal(0, Application.OpenForms.Count);
             }

@@ -49,10 +49,14 @@ namespace RBDeleteControl.Tests
         public void SearchListsTheFilesOfTheMaskUnderTheirGroups()
         {
             string sClientDB = NewSearchCatalog();
-            TestCatalog.Exec(sClientDB, "UPDATE [Catalog] SET Plugin = 'Exchange Server', [File] = 'Mailbox\\John' WHERE ID = 3");
+            TestCatalog.Exec(sClientDB, "UPDATE [Catalog] SET Plugin = 'Exchange Server', [File] = 'Mailbox\\John' WHERE ID = 3; UPDATE [Catalog] SET PatchName = 'notes5.patch' WHERE ID = 5");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(sClientDB, "BitBackup"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(sClientDB, "BitBackup/notes5.patch"), "patch");
             rbDeleteControl dlg = TestCatalog.Open("OK");
 
             Assert.Equal("5,4,2,1", Search(dlg, "*.txt;report", "All", false));
+            Assert.True(((Delete.UIControls.cRestore)TestCatalog.FileNode(dlg, 5).Tag).bPatchExists);
+            Assert.False(((Delete.UIControls.cRestore)TestCatalog.FileNode(dlg, 4).Tag).bPatchExists);
             Assert.Equal(@"C:\|C:\Docs\notes.txt - " + new DateTime(2026, 12, 1, 9, 0, 0), TestCatalog.Listed(dlg, true).Split(',')[0]);
             Assert.Equal("Select files to delete (4 Files)", TestCatalog.Find(dlg, "lblStatus").Text);
 
@@ -100,7 +104,10 @@ namespace RBDeleteControl.Tests
             foreach (string sDBType in new string[] { "0", "1" })
             {
                 string sClientDB = NewSearchCatalog("DBType", sDBType, "DBServer", "localhost");
-                TestCatalog.Settings(sClientDB, "DBType", sDBType, "DBServer", "localhost", "DBName", System.IO.Path.Combine(sClientDB, "backup.mdb"));
+                // a SQL Server client has no backup.mdb in its ClientDB folder
+                string sClientFolder = (sDBType == "1") ? System.IO.Path.Combine(sClientDB, "client") : sClientDB;
+                System.IO.Directory.CreateDirectory(sClientFolder);
+                TestCatalog.Settings(sClientFolder, "DBType", sDBType, "DBServer", "localhost", "DBName", System.IO.Path.Combine(sClientDB, "backup.mdb"));
                 rbDeleteControl dlg = TestCatalog.Open("OK");
 
                 Assert.Equal("5,3", Search(dlg, "*.*", "All", true, "After Date", dt16, dt16, "All"));

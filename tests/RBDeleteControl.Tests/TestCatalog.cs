@@ -67,6 +67,18 @@ namespace RBDeleteControl.Tests
                 "VALUES (" + iID + ", '" + sDate + "', " + iSetID + ", '" + Path.GetExtension(sPath).TrimStart('.') + "', '" + sPath + "', 2, '', '" + sPath + "', 1, 'file" + iID + ".rb', 'set" + iSetID + "', '" + sLocation + "', " + iDelete + ")");
         }
 
+        // C:\Docs\a very long folder\report.doc of set 1, a long path with no Filename: its base (7,
+        // Patch 1, 2026-11-04), a patch of it (8, Patch 2, 2026-11-18) and a volume that depends on
+        // set1 (9, 2026-11-10); 8 and 9 with iDelete
+        public static void AddLongPathFiles(string sClientDB, int iDelete)
+        {
+            string sInsert = "INSERT INTO [Catalog] (ID, DateStamp, SetNameID, Extension, Status, Attributes, StoreMethod, StoreName, SubFolder, BackupLocation, LongPathID, Patch, DependentFolder, [Delete]) VALUES ";
+            Exec(sClientDB, "INSERT INTO LongPaths VALUES (7, 'C:\\Docs\\a very long folder\\report.doc');" +
+                sInsert + "(7, '2026-11-04 09:00:00', 1, 'doc', 2, '', 1, 'file7.rb', 'set1', '100', 7, 1, NULL, 0);" +
+                sInsert + "(8, '2026-11-18 09:00:00', 1, 'doc', 2, '', 1, 'file8.rb', 'set1', '100', 7, 2, NULL, " + iDelete + ");" +
+                sInsert + "(9, '2026-11-10 09:00:00', 1, 'doc', 2, '', 1, 'file9.rb', 'set1', '100', 7, 0, 'set1', " + iDelete + ")");
+        }
+
         public static void Exec(string sClientDB, string sSql)
         {
             using (SqliteConnection sqlConn = new SqliteConnection("Data Source=" + Path.Combine(sClientDB, "backup.mdb")))

@@ -25,6 +25,7 @@ namespace Delete.UIControls
         public string PatchName;
 
         public bool bPathID;
+        public long LongPathID;
         public string FullPFolder;
         public string DependentFolder;
         public bool HasDependentFile;

@@ -1519,7 +1519,7 @@ namespace RBDeleteControl
             string sFileName = null;
             string sExt, sAttrib, sFile;
             bool bLongPath = false;
-            long lngID, lngSetID;
+            long lngID, lngSetID, lngLongPathID = 0;
             DateTime dtStamp;
             string sPlugIn;
             int iEncryptMethod;
@@ -1548,11 +1548,11 @@ namespace RBDeleteControl
 
                 if (bSwitchDelete == true)
                 {
-                    oleCom.CommandText = "SELECT * From [Catalog] Where [Delete]=-1 Order By [DateStamp] DESC";
+                    oleCom.CommandText = "SELECT * From FullCatalog Where [Delete]=-1 Order By [DateStamp] DESC";
                 }
                 else
                 {
-                    oleCom.CommandText = "SELECT * From [Catalog] Where Restore=-1";
+                    oleCom.CommandText = "SELECT * From FullCatalog Where Restore=-1";
                 }
 
                 if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
@@ -1576,10 +1576,10 @@ namespace RBDeleteControl
                             else
                             {
                                 bLongPath = true;
-                                oleReader.GetInt32(oleReader.GetOrdinal("LongPathID"));
+                                lngLongPathID = oleReader.GetInt32(oleReader.GetOrdinal("LongPathID"));
                             }
 
-                            sFileName = oleReader.GetString(oleReader.GetOrdinal("Filename"));
+                            sFileName = oleReader.GetString(oleReader.GetOrdinal("OrigName"));
                             if (oleReader.GetValue(oleReader.GetOrdinal("File")) == System.DBNull.Value)
                             {
                                 sFile = sFileName;
@@ -1688,6 +1688,7 @@ namespace RBDeleteControl
                                     pPatchName = (RBrestoreUI.AppendBS(getPatchRefPath())) + pPatchName;
                                 }
                             }
+                            bPatchExists = false;
                             if (pPatchName != null && File.Exists(pPatchName))
                             {
                                 bPatchExists = true;
@@ -1695,6 +1696,7 @@ namespace RBDeleteControl
 
                             cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, sOrigSize, sPrepSize, iPatchType, "", false, "");
                             cRestTemp.bPathID = bLongPath;
+                            cRestTemp.LongPathID = lngLongPathID;
                             cRestTemp.FullPFolder = sFullPFolder;
                             cRestTemp.PatchName = pPatchName;
                             cRestTemp.bPatchExists = bPatchExists;
@@ -1721,7 +1723,7 @@ namespace RBDeleteControl
 
         private void GetLongPaths()
         {
-            string DBPath = null, _ConnString = null;
+            string DBPath = null, _ConnString = this._ConnString;
             RegistryKey RegKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
             RegistryKey RegQTINC = RegKey.OpenSubKey(@"Software\FennoVik, Inc.\Remote Backup\Settings");
 
@@ -2017,6 +2019,7 @@ namespace RBDeleteControl
                                 pPatchName = (RBrestoreUI.AppendBS(getPatchRefPath())) + strTemp;
                             }
                         }
+                        bPatchExists = false;
                         if (pPatchName != null && File.Exists(pPatchName))
                         {
                             bPatchExists = true;
@@ -2072,6 +2075,7 @@ namespace RBDeleteControl
                     cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID1, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, sOrigSize, sPrepSize, iPatchType, "", false, "");
 
                     cRestTemp.bPathID = bLongPath;
+                    cRestTemp.LongPathID = lngLongPathID;
                     cRestTemp.FullPFolder = sFullPFolder;
                     cRestTemp.PatchName = pPatchName;
                     cRestTemp.bPatchExists = bPatchExists;
@@ -3279,6 +3283,7 @@ namespace RBDeleteControl
                 
                 lngID = cRestCopy.RcdID;
                 bLongPath = cRestCopy.bPathID;
+                lngLongPathID = cRestCopy.LongPathID;
                 sFileName = cRestCopy.FileName;
                 sFile = cRestCopy.File;
                 sExt = cRestCopy.Ext;
@@ -3494,14 +3499,6 @@ namespace RBDeleteControl
                                 sBasePrepSize = oleReader1.GetDouble(oleReader1.GetOrdinal("PrepSize"));
                             }
 
-                            if (sBaseFileName.Length > 255)
-                            {
-                                strFileName = sBaseFileName.Substring(0, 250);
-                            }
-                            else
-                            {
-                                strFileName = sBaseFileName;
-                            }
                             oleReader1.Close();
 
                             if (lngBasePathID > 0)
@@ -3517,6 +3514,14 @@ namespace RBDeleteControl
                                     sBaseFileName = oleReader3.GetString(oleReader3.GetOrdinal("LongPath"));
                                 }
                                 oleReader3.Close();
+                            }
+                            if (sBaseFileName.Length > 255)
+                            {
+                                strFileName = sBaseFileName.Substring(0, 250);
+                            }
+                            else
+                            {
+                                strFileName = sBaseFileName;
                             }
 
                             oleCom.CommandText = "SELECT * FROM Patch WHERE FileName = '" + strFileName.Replace("'", "''") + "' AND SetNameID = " + lngSetID + " AND PatchStatus = 0";
@@ -3730,6 +3735,22 @@ namespace RBDeleteControl
                             iBasePatchType = oleReader.GetInt32(oleReader.GetOrdinal("Patch"));
                         }
 
+                        oleReader.Close();
+
+                        if (lngBasePathID > 0)
+                        {
+                            oleCom.CommandText = "SELECT * FROM LongPaths WHERE PathID = " + lngBasePathID;
+                            if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
+                            {
+                                Manager.WriteLog("PopulateRestore1() : Query - " + oleCom.CommandText, 3);
+                            }
+                            OleDbDataReader oleReader3 = oleCom.ExecuteReader();
+                            if (oleReader3.Read())
+                            {
+                                sBaseFileName = oleReader3.GetString(oleReader3.GetOrdinal("LongPath"));
+                            }
+                            oleReader3.Close();
+                        }
                         if (sBaseFileName.Length > 255)
                         {
                             strFileName = sBaseFileName.Substring(0, 250);
@@ -3738,7 +3759,6 @@ namespace RBDeleteControl
                         {
                             strFileName = sBaseFileName;
                         }
-                        oleReader.Close();
                     }
 
                     if (iBasePatchType == 1)
