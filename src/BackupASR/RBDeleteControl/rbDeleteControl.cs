@@ -183,12 +183,12 @@ namespace RBDeleteControl
 
                 bSwitchDelete = true;
 
-                string DBPath = RegQTINC.GetValue("ClientDB").ToString();
-                _DBPath = Path.Combine(DBPath, "backup.mdb");
+                string strClientDBPath = RegQTINC.GetValue("ClientDB").ToString();
+                _DBPath = Path.Combine(strClientDBPath, "backup.mdb");
 
-                if (File.Exists(Path.Combine(DBPath, "rbicon.ico")))
+                if (File.Exists(Path.Combine(strClientDBPath, "rbicon.ico")))
                 {
-                    System.Drawing.Icon iconApp = new System.Drawing.Icon(Path.Combine(DBPath, "rbicon.ico"));
+                    System.Drawing.Icon iconApp = new System.Drawing.Icon(Path.Combine(strClientDBPath, "rbicon.ico"));
                     this.Icon = iconApp;
                 }
 
@@ -1723,29 +1723,28 @@ namespace RBDeleteControl
 
         private void GetLongPaths()
         {
-            string DBPath = null, _ConnString = this._ConnString;
+            string strDBPath = null, strConnString = this._ConnString;
             RegistryKey RegKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
             RegistryKey RegQTINC = RegKey.OpenSubKey(@"Software\FennoVik, Inc.\Remote Backup\Settings");
 
             try
             {
-                string ClientDBPath = RegQTINC.GetValue("ClientDB").ToString();
-                DBPath = Path.Combine(ClientDBPath, "backup.mdb");
+                string strClientDBPath = RegQTINC.GetValue("ClientDB").ToString();
+                strDBPath = Path.Combine(strClientDBPath, "backup.mdb");
             }
             catch (Exception E)
             {
             }
 
-            if (_ConnString == null)
+            if (strConnString == null)
             {
-                if (DBPath == null)
+                if (strDBPath == null)
                 {
-                    DBPath = @"C:\Program Files\Remote Backup\backup.mdb";
+                    strDBPath = @"C:\Program Files\Remote Backup\backup.mdb";
                 }
-                _ConnString = @"Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + DBPath;
+                strConnString = @"Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + strDBPath;
             }
-            string strCn = _ConnString;
-            OleDbConnection aCn = new OleDbConnection(strCn);
+            OleDbConnection aCn = new OleDbConnection(strConnString);
             System.Data.OleDb.OleDbDataAdapter adap = new System.Data.OleDb.OleDbDataAdapter();
             OleDbCommand oleCom = new OleDbCommand();
             string strQuery = "";
@@ -3920,9 +3919,9 @@ namespace RBDeleteControl
                 string sCode;
                 RegistryKey RegKey1 = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
                 RegistryKey RegQTINC1 = RegKey1.OpenSubKey(@"Software\FennoVik, Inc.\Remote Backup\Settings");
-                string DBPath = RegQTINC1.GetValue("ClientDB").ToString();
-                string ClientDB = RBrestoreUI.AppendBS(DBPath) + "cinfo.ini";
-                pathInfo = new System.IO.FileInfo(ClientDB);
+                string strClientDBPath = RegQTINC1.GetValue("ClientDB").ToString();
+                string strCInfoFile = RBrestoreUI.AppendBS(strClientDBPath) + "cinfo.ini";
+                pathInfo = new System.IO.FileInfo(strCInfoFile);
                 sCode = GetIniFileString(pathInfo.FullName, "Culture Info", c, "");
 
                 return sCode;
@@ -3960,8 +3959,8 @@ namespace RBDeleteControl
                 RegistryKey RegKey1 = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
                 RegistryKey RegQTINC1 = RegKey1.OpenSubKey(@"Software\FennoVik, Inc.\Remote Backup\Settings");
                 string sLangFilePath;
-                string DBPath = RegQTINC1.GetValue("ClientDB").ToString();
-                sLangFilePath = RBrestoreUI.AppendBS(RBrestoreUI.AppendBS(DBPath) + "Culture\\" + lang) + lang + ".ini";
+                string strClientDBPath = RegQTINC1.GetValue("ClientDB").ToString();
+                sLangFilePath = RBrestoreUI.AppendBS(RBrestoreUI.AppendBS(strClientDBPath) + "Culture\\" + lang) + lang + ".ini";
                 if (File.Exists(sLangFilePath))
                 {
                     sLangFileName = sLangFilePath;
