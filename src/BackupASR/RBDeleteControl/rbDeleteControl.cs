@@ -1526,7 +1526,7 @@ namespace RBDeleteControl
             
             int iStoreMethod;
             string sStoreName;
-            double sPrepSize, sOrigSize;
+            double dPrepSize, dOrigSize;
             long iPatchType;
             string sSetName = null;
 
@@ -1632,20 +1632,20 @@ namespace RBDeleteControl
 
                             if (oleReader.GetValue(oleReader.GetOrdinal("OrigSize")) == System.DBNull.Value)
                             {
-                                sOrigSize = 0;
+                                dOrigSize = 0;
                             }
                             else
                             {
-                                sOrigSize = oleReader.GetDouble(oleReader.GetOrdinal("OrigSize"));
+                                dOrigSize = oleReader.GetDouble(oleReader.GetOrdinal("OrigSize"));
                             }
 
                             if (oleReader.GetValue(oleReader.GetOrdinal("PrepSize")) == System.DBNull.Value)
                             {
-                                sPrepSize = 0;
+                                dPrepSize = 0;
                             }
                             else
                             {
-                                sPrepSize = oleReader.GetDouble(oleReader.GetOrdinal("PrepSize"));
+                                dPrepSize = oleReader.GetDouble(oleReader.GetOrdinal("PrepSize"));
                             }
 
                             if (oleReader.GetValue(oleReader.GetOrdinal("Patch")) == System.DBNull.Value)
@@ -1694,7 +1694,7 @@ namespace RBDeleteControl
                                 bPatchExists = true;
                             }
 
-                            cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, sOrigSize, sPrepSize, iPatchType, "", false, "");
+                            cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, dOrigSize, dPrepSize, iPatchType, "", false, "");
                             cRestTemp.bPathID = bLongPath;
                             cRestTemp.LongPathID = lngLongPathID;
                             cRestTemp.FullPFolder = sFullPFolder;
@@ -1781,7 +1781,7 @@ namespace RBDeleteControl
             string dispOne = "";
             long lngCount = 0;
 
-            DateTime sDateStamp;
+            DateTime dtDateStamp;
             cRestore cRestTemp;
             string sFileName = null;
             long lngID, lngSetID1;
@@ -1793,7 +1793,7 @@ namespace RBDeleteControl
 
             int iStoreMethod;
             string sStoreName;
-            double sPrepSize, sOrigSize;
+            double dPrepSize, dOrigSize;
             long iPatchType;
 
             string pPatchName = null;
@@ -1948,20 +1948,20 @@ namespace RBDeleteControl
 
                         if (MyReader.GetValue(MyReader.GetOrdinal("OrigSize")) == System.DBNull.Value)
                         {
-                            sOrigSize = 0;
+                            dOrigSize = 0;
                         }
                         else
                         {
-                            sOrigSize = MyReader.GetDouble(MyReader.GetOrdinal("OrigSize"));
+                            dOrigSize = MyReader.GetDouble(MyReader.GetOrdinal("OrigSize"));
                         }
 
                         if (MyReader.GetValue(MyReader.GetOrdinal("PrepSize")) == System.DBNull.Value)
                         {
-                            sPrepSize = 0;
+                            dPrepSize = 0;
                         }
                         else
                         {
-                            sPrepSize = MyReader.GetDouble(MyReader.GetOrdinal("PrepSize"));
+                            dPrepSize = MyReader.GetDouble(MyReader.GetOrdinal("PrepSize"));
                         }
 
                         if (MyReader.GetValue(MyReader.GetOrdinal("Patch")) == System.DBNull.Value)
@@ -2071,7 +2071,7 @@ namespace RBDeleteControl
                             dispOne = "";
                             strPrevVMParent = "";
                         }
-                    cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID1, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, sOrigSize, sPrepSize, iPatchType, "", false, "");
+                    cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID1, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, dOrigSize, dPrepSize, iPatchType, "", false, "");
 
                     cRestTemp.bPathID = bLongPath;
                     cRestTemp.LongPathID = lngLongPathID;
@@ -2081,7 +2081,7 @@ namespace RBDeleteControl
                     cRestTemp.DependentFolder = strDepFolder;
 
                     sOrigName = cRestTemp.FileName;
-                    sDateStamp = cRestTemp.DateStamp;
+                    dtDateStamp = cRestTemp.DateStamp;
                     sPlugIn = cRestTemp.PlugIn;
 
                     if (sPlugIn != "")
@@ -2160,7 +2160,7 @@ namespace RBDeleteControl
                     }
                     else
                     {
-                        sOrigName = sOrigName + " - " + sDateStamp.ToString();
+                        sOrigName = sOrigName + " - " + dtDateStamp.ToString();
                         
                         if (MyReader.GetString(MyReader.GetOrdinal("SetName")) == "VMBackup")
                         {
@@ -2720,7 +2720,7 @@ namespace RBDeleteControl
             int iEncryptMethod;
             int iStoreMethod;
             string sStoreName, sSubFolder, sPlugIn;
-            double sPrepSize, sOrigSize;
+            double dPrepSize, dOrigSize;
 
             string sBaseFileName = null;
             string sBaseExt = null;
@@ -2732,8 +2732,8 @@ namespace RBDeleteControl
             string sBaseStoreName = null;
             int iBaseEncryptMethod = 0;
             string sBaseSubFolder = null;
-            double sBaseOrigSize = 0;
-            double sBasePrepSize = 0;
+            double dBaseOrigSize = 0;
+            double dBasePrepSize = 0;
 
             string sPatchNames = null;
             string strPatchName = null;
@@ -2814,20 +2814,20 @@ namespace RBDeleteControl
 
                 if (oleReader.GetValue(oleReader.GetOrdinal("OrigSize")) == System.DBNull.Value)
                 {
-                    sOrigSize = 0;
+                    dOrigSize = 0;
                 }
                 else
                 {
-                    sOrigSize = oleReader.GetDouble(oleReader.GetOrdinal("OrigSize"));
+                    dOrigSize = oleReader.GetDouble(oleReader.GetOrdinal("OrigSize"));
                 }
 
                 if (oleReader.GetValue(oleReader.GetOrdinal("PrepSize")) == System.DBNull.Value)
                 {
-                    sPrepSize = 0;
+                    dPrepSize = 0;
                 }
                 else
                 {
-                    sPrepSize = oleReader.GetDouble(oleReader.GetOrdinal("PrepSize"));
+                    dPrepSize = oleReader.GetDouble(oleReader.GetOrdinal("PrepSize"));
                 }
 
                 if (oleReader.GetValue(oleReader.GetOrdinal("Patch")) == System.DBNull.Value)
@@ -3053,20 +3053,20 @@ namespace RBDeleteControl
 
                             if (oleReader2.GetValue(oleReader2.GetOrdinal("OrigSize")) == System.DBNull.Value)
                             {
-                                sBaseOrigSize = 0;
+                                dBaseOrigSize = 0;
                             }
                             else
                             {
-                                sBaseOrigSize = oleReader2.GetDouble(oleReader2.GetOrdinal("OrigSize"));
+                                dBaseOrigSize = oleReader2.GetDouble(oleReader2.GetOrdinal("OrigSize"));
                             }
 
                             if (oleReader2.GetValue(oleReader2.GetOrdinal("PrepSize")) == System.DBNull.Value)
                             {
-                                sBasePrepSize = 0;
+                                dBasePrepSize = 0;
                             }
                             else
                             {
-                                sBasePrepSize = oleReader2.GetDouble(oleReader2.GetOrdinal("PrepSize"));
+                                dBasePrepSize = oleReader2.GetDouble(oleReader2.GetOrdinal("PrepSize"));
                             }
 
                             if (sBaseFileName.Length > 255)
@@ -3199,11 +3199,11 @@ namespace RBDeleteControl
                     oleReader5.Close();
                 }
 
-                oRest = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, sOrigSize, sPrepSize, iPatchType, sPatchNames, bFileExists, strPatchName);
+                oRest = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, dOrigSize, dPrepSize, iPatchType, sPatchNames, bFileExists, strPatchName);
 
                 if (iPatchType == 2)
                 {
-                    oRest.AddBaseInfo(pID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, sBaseOrigSize, sBasePrepSize, bPatchExists);
+                    oRest.AddBaseInfo(pID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, dBaseOrigSize, dBasePrepSize, bPatchExists);
                 }
                 else if (iPatchType == 1)
                 {
@@ -3231,7 +3231,7 @@ namespace RBDeleteControl
             int iEncryptMethod;
             int iStoreMethod;
             string sStoreName, sSubFolder=null, sPlugIn = null;
-            double sPrepSize, sOrigSize;
+            double dPrepSize, dOrigSize;
 
             string sBaseFileName = null;
             string sBaseExt = null;
@@ -3243,8 +3243,8 @@ namespace RBDeleteControl
             string sBaseStoreName = null;
             int iBaseEncryptMethod = 0;
             string sBaseSubFolder = null;
-            double sBaseOrigSize = 0;
-            double sBasePrepSize = 0;
+            double dBaseOrigSize = 0;
+            double dBasePrepSize = 0;
 
             string sPatchNames = null;
             string strPatchName = null;
@@ -3293,8 +3293,8 @@ namespace RBDeleteControl
                 sStoreName = cRestCopy.StoreName;
                 iEncryptMethod = cRestCopy.EncryptMethod;
                 sSubFolder = cRestCopy.SubFolder;
-                sOrigSize = cRestCopy.OrigSize;
-                sPrepSize = cRestCopy.PrepSize;
+                dOrigSize = cRestCopy.OrigSize;
+                dPrepSize = cRestCopy.PrepSize;
                 iPatchType = cRestCopy.PatchType;
                 sPlugIn = cRestCopy.PlugIn;
                 strDepFolder = cRestCopy.DependentFolder;
@@ -3482,20 +3482,20 @@ namespace RBDeleteControl
 
                             if (oleReader1.GetValue(oleReader1.GetOrdinal("OrigSize")) == System.DBNull.Value)
                             {
-                                sBaseOrigSize = 0;
+                                dBaseOrigSize = 0;
                             }
                             else
                             {
-                                sBaseOrigSize = oleReader1.GetDouble(oleReader1.GetOrdinal("OrigSize"));
+                                dBaseOrigSize = oleReader1.GetDouble(oleReader1.GetOrdinal("OrigSize"));
                             }
 
                             if (oleReader1.GetValue(oleReader1.GetOrdinal("PrepSize")) == System.DBNull.Value)
                             {
-                                sBasePrepSize = 0;
+                                dBasePrepSize = 0;
                             }
                             else
                             {
-                                sBasePrepSize = oleReader1.GetDouble(oleReader1.GetOrdinal("PrepSize"));
+                                dBasePrepSize = oleReader1.GetDouble(oleReader1.GetOrdinal("PrepSize"));
                             }
 
                             oleReader1.Close();
@@ -3709,20 +3709,20 @@ namespace RBDeleteControl
 
                         if (oleReader.GetValue(oleReader.GetOrdinal("OrigSize")) == System.DBNull.Value)
                         {
-                            sBaseOrigSize = 0;
+                            dBaseOrigSize = 0;
                         }
                         else
                         {
-                            sBaseOrigSize = oleReader.GetDouble(oleReader.GetOrdinal("OrigSize"));
+                            dBaseOrigSize = oleReader.GetDouble(oleReader.GetOrdinal("OrigSize"));
                         }
 
                         if (oleReader.GetValue(oleReader.GetOrdinal("PrepSize")) == System.DBNull.Value)
                         {
-                            sBasePrepSize = 0;
+                            dBasePrepSize = 0;
                         }
                         else
                         {
-                            sBasePrepSize = oleReader.GetDouble(oleReader.GetOrdinal("PrepSize"));
+                            dBasePrepSize = oleReader.GetDouble(oleReader.GetOrdinal("PrepSize"));
                         }
 
                         if (oleReader.GetValue(oleReader.GetOrdinal("Patch")) == System.DBNull.Value)
@@ -3843,14 +3843,14 @@ namespace RBDeleteControl
                     oleReader5.Close();
                 }
 
-                oRest = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, sOrigSize, sPrepSize, iPatchType, sPatchNames, bPatchExists, strPatchName);
+                oRest = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, dOrigSize, dPrepSize, iPatchType, sPatchNames, bPatchExists, strPatchName);
 
                 oRest.SQLInstance = sSQLInstance;
                 oRest.SQLUser = sSQLUser;
                 oRest.SQLPass = sSQLPass;
                 if (iPatchType == 2 || bIsDependentVolume==true)
                 {
-                    oRest.AddBaseInfo(pID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, sBaseOrigSize, sBasePrepSize, bBaseExists);
+                    oRest.AddBaseInfo(pID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, dBaseOrigSize, dBasePrepSize, bBaseExists);
                 }
                 else if (iPatchType == 1)
                 {
