@@ -1778,13 +1778,13 @@ namespace RBDeleteControl
             long lngSetID = 0;
             string sPlugIn = "";
             string sSetName = "", sOrigName = "";
-            string dispOne = "";
+            string sVMGroup = "";
             long lngCount = 0;
 
             DateTime dtDateStamp;
             cRestore cRestTemp;
             string sFileName = null;
-            long lngID, lngSetID1;
+            long lngID, lngFileSetID;
             DateTime dtStamp;
             string sExt, sAttrib, sFile = null;
             bool bLongPath = false;
@@ -1906,7 +1906,7 @@ namespace RBDeleteControl
                         }
 
                         sExt = MyReader.GetString(MyReader.GetOrdinal("Extension"));
-                        lngSetID1 = MyReader.GetInt32(MyReader.GetOrdinal("SetNameID"));
+                        lngFileSetID = MyReader.GetInt32(MyReader.GetOrdinal("SetNameID"));
                         dtStamp = MyReader.GetDateTime(MyReader.GetOrdinal("DateStamp"));
                         sAttrib = RBrestoreUI.DecryptString(MyReader.GetString(MyReader.GetOrdinal("Attributes")));
 
@@ -2041,7 +2041,7 @@ namespace RBDeleteControl
                                 sPlugIn = strPrevVMParent.Replace(RBrestoreUI.FileNameOnly(strPrevVMParent), RBrestoreUI.FileNameOnly(sFileName));
                             }
 
-                            dispOne = "VMBackup - " + RBrestoreUI.FileNameOnly(strPrevVMParent).Replace(".vmx", "");
+                            sVMGroup = "VMBackup - " + RBrestoreUI.FileNameOnly(strPrevVMParent).Replace(".vmx", "");
                             if (pPatchName != null)
                             {
                                 pPatchName = pPatchName.Replace("BitBackup", "VMBackup");
@@ -2068,10 +2068,10 @@ namespace RBDeleteControl
                         }
                         else
                         {
-                            dispOne = "";
+                            sVMGroup = "";
                             strPrevVMParent = "";
                         }
-                    cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngSetID1, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, dOrigSize, dPrepSize, iPatchType, "", false, "");
+                    cRestTemp = new cRestore(lngID, sFileName, sExt, sSubFolder, lngFileSetID, dtStamp, sAttrib, sFileName, iStoreMethod, sStoreName, iEncryptMethod, sPlugIn, sFile, dOrigSize, dPrepSize, iPatchType, "", false, "");
 
                     cRestTemp.bPathID = bLongPath;
                     cRestTemp.LongPathID = lngLongPathID;
@@ -2165,7 +2165,7 @@ namespace RBDeleteControl
                         if (MyReader.GetString(MyReader.GetOrdinal("SetName")) == "VMBackup")
                         {
                             if (bIsNewVM)
-                                RBrestoreUI.DelegateAddItem(dispOne, sOrigName, cRestTemp);
+                                RBrestoreUI.DelegateAddItem(sVMGroup, sOrigName, cRestTemp);
                             else
                                 lngCount = lngCount - 1;
                         }
@@ -2724,7 +2724,7 @@ namespace RBDeleteControl
 
             string sBaseFileName = null;
             string sBaseExt = null;
-            long pID = 0;
+            long lngBaseID = 0;
             long lngSetIDRef = 0;
             DateTime dtBaseStamp = new DateTime();
             string sBaseAttrib = null;
@@ -2984,7 +2984,7 @@ namespace RBDeleteControl
                     {
                         if (oleReader2.Read())
                         {
-                            pID = oleReader2.GetInt32(oleReader2.GetOrdinal("ID"));
+                            lngBaseID = oleReader2.GetInt32(oleReader2.GetOrdinal("ID"));
 
                             if (oleReader2.GetValue(oleReader2.GetOrdinal("Filename")) == System.DBNull.Value)
                             {
@@ -3088,7 +3088,7 @@ namespace RBDeleteControl
                             {
                                 while (oleReader4.Read())
                                 {
-                                    if (pID == oleReader4.GetInt32(oleReader4.GetOrdinal("CatalogID")))
+                                    if (lngBaseID == oleReader4.GetInt32(oleReader4.GetOrdinal("CatalogID")))
                                     {
                                         strPatchName = RBrestoreUI.AppendBS(getPatchRefPath()) + oleReader4.GetString(oleReader4.GetOrdinal("BasePatchName"));
                                         if (File.Exists(strPatchName) == true)
@@ -3203,7 +3203,7 @@ namespace RBDeleteControl
 
                 if (iPatchType == 2)
                 {
-                    oRest.AddBaseInfo(pID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, dBaseOrigSize, dBasePrepSize, bPatchExists);
+                    oRest.AddBaseInfo(lngBaseID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, dBaseOrigSize, dBasePrepSize, bPatchExists);
                 }
                 else if (iPatchType == 1)
                 {
@@ -3235,7 +3235,7 @@ namespace RBDeleteControl
 
             string sBaseFileName = null;
             string sBaseExt = null;
-            long pID = 0;
+            long lngBaseID = 0;
             long lngSetIDRef = 0;
             DateTime dtBaseStamp = new DateTime();
             string sBaseAttrib = null;
@@ -3427,7 +3427,7 @@ namespace RBDeleteControl
                         if (oleReader1.Read())
                         {
                             lngBasePathID = 0;
-                            pID = oleReader1.GetInt32(oleReader1.GetOrdinal("ID"));
+                            lngBaseID = oleReader1.GetInt32(oleReader1.GetOrdinal("ID"));
 
                             if (oleReader1.GetValue(oleReader1.GetOrdinal("Filename")) == System.DBNull.Value)
                             {
@@ -3533,7 +3533,7 @@ namespace RBDeleteControl
                             {
                                 while (oleReader2.Read())
                                 {
-                                    if (pID == oleReader2.GetInt32(oleReader2.GetOrdinal("CatalogID")))
+                                    if (lngBaseID == oleReader2.GetInt32(oleReader2.GetOrdinal("CatalogID")))
                                     {
                                         strPatchName = RBrestoreUI.AppendBS(getPatchRefPath()) + oleReader2.GetString(oleReader2.GetOrdinal("BasePatchName"));
                                         if (File.Exists(strPatchName) == true)
@@ -3654,7 +3654,7 @@ namespace RBDeleteControl
                     if (oleReader.Read())
                     {
                         lngBasePathID = 0;
-                        pID = oleReader.GetInt32(oleReader.GetOrdinal("ID"));
+                        lngBaseID = oleReader.GetInt32(oleReader.GetOrdinal("ID"));
 
                         if (oleReader.GetValue(oleReader.GetOrdinal("Filename")) == System.DBNull.Value)
                         {
@@ -3781,7 +3781,7 @@ namespace RBDeleteControl
                         {
                             while (oleReader.Read())
                             {
-                                if (pID == oleReader.GetInt32(oleReader.GetOrdinal("CatalogID")))
+                                if (lngBaseID == oleReader.GetInt32(oleReader.GetOrdinal("CatalogID")))
                                 {
                                     strBasePatchName = RBrestoreUI.AppendBS(getPatchRefPath()) + oleReader.GetString(oleReader.GetOrdinal("BasePatchName"));
                                     File.Exists(strBasePatchName);
@@ -3850,7 +3850,7 @@ namespace RBDeleteControl
                 oRest.SQLPass = sSQLPass;
                 if (iPatchType == 2 || bIsDependentVolume==true)
                 {
-                    oRest.AddBaseInfo(pID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, dBaseOrigSize, dBasePrepSize, bBaseExists);
+                    oRest.AddBaseInfo(lngBaseID, sBaseFileName, sBaseExt, sBaseSubFolder, lngSetIDRef, dtBaseStamp, sBaseAttrib, sBaseFileName, iBaseStoreMethod, sBaseStoreName, iBaseEncryptMethod, dBaseOrigSize, dBasePrepSize, bBaseExists);
                 }
                 else if (iPatchType == 1)
                 {
@@ -4010,15 +4010,15 @@ namespace RBDeleteControl
 
         public bool GetSwitchDeleteStatus(string strKey)
         {
-            string segValue;
+            string sValue;
             try
             {
                 RegistryKey RegKey1 = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
                 RegistryKey RegQTINC1 = RegKey1.OpenSubKey(@"Software\FennoVik, Inc.\Remote Backup\Settings");                
             
 
-                segValue = RegQTINC1.GetValue(strKey).ToString();
-                if (segValue.ToLower() == "true")
+                sValue = RegQTINC1.GetValue(strKey).ToString();
+                if (sValue.ToLower() == "true")
                 {
                     return true;
                 }
