@@ -19,8 +19,8 @@ namespace RBDeleteControl
 {
 	public class rbDeleteControl : System.Windows.Forms.Form
 	{
-        private const long WH_CBT = 5;
-        private const long HCBT_ACTIVATE = 5;
+        private const int WH_CBT = 5;
+        private const int HCBT_ACTIVATE = 5;
         const int ID_BUT_OK = 1;
         const int ID_BUT_CANCEL = 2;
         const int ID_BUT_ABORT = 3;
@@ -491,10 +491,8 @@ namespace RBDeleteControl
             RBrestoreUI.setDefaultBackupSet(getBackupSetName(defBackupSet));
             }
             
-            DateTime dt1 = new DateTime(), dt2 = new DateTime();
-
-            dt1 = getBackupDate(true);
-            dt2 = getBackupDate(false);
+            DateTime dt1 = getBackupDate(true);
+            DateTime dt2 = getBackupDate(false);
             RBrestoreUI.FromDate(dt1, true);
             RBrestoreUI.FromDate(dt2, false);
             RBrestoreUI.ToDate(dt1, true);
@@ -539,7 +537,7 @@ namespace RBDeleteControl
                 }
 
                 dlgHookProc = new HookProc(DialogHookProc);
-                _hook = SetWindowsHookEx((int)WH_CBT, dlgHookProc, (IntPtr)0, (int)GetCurrentThreadId());
+                _hook = SetWindowsHookEx(WH_CBT, dlgHookProc, IntPtr.Zero, (int)GetCurrentThreadId());
                 dr = MessageBox.Show(sMsg1, sMsg2, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button3);
                 if (dr == DialogResult.Yes)
                 {
@@ -1514,7 +1512,6 @@ namespace RBDeleteControl
         {
             OleDbDataReader oleReader;
             OleDbCommand oleCom = new OleDbCommand();
-            long Num_row = 0;
             cRestore cRestTemp;
             string sFileName = null;
             string sExt, sAttrib, sFile;
@@ -1528,7 +1525,6 @@ namespace RBDeleteControl
             string sStoreName;
             double dPrepSize, dOrigSize;
             long iPatchType;
-            string sSetName = null;
 
             string pPatchName = null;
             bool bPatchExists = false;
@@ -1702,11 +1698,6 @@ namespace RBDeleteControl
                             cRestTemp.bPatchExists = bPatchExists;
                              
                             RBrestoreUI.AddItemToRestore(cRestTemp);
-                            sFileName = cRestTemp.FileName;
-                            dtStamp = cRestTemp.DateStamp;
-                            sSetName = cRestTemp.PlugIn;
-
-                            Num_row++;
                         }
                         oleReader.Close();
                     }
@@ -3862,14 +3853,6 @@ namespace RBDeleteControl
                     oRest.HasDependentFile = true;
                     oRest.DependentFolder = strDepFolder;
                 }
-                if (sPlugIn == "SQL Server")
-                {
-                }
-                else if (sPlugIn == "Active Directory")
-                {
-                    string strName;
-                    strName = Environment.MachineName;
-                }
                 oRest.HasFullInformation = 1;
 
             }
@@ -3940,9 +3923,7 @@ namespace RBDeleteControl
                 
                 GetPrivateProfileString(category, key, defaultValue, temp, 1024, iniFile);
 
-                string sTemp = temp;
-                string strKey = sTemp.Split(new char[] { '\0' })[0];
-                return strKey;
+                return temp.Split(new char[] { '\0' })[0];
 
             }
             catch (Exception e)
