@@ -1714,7 +1714,7 @@ namespace RBDeleteControl
 
         private void GetLongPaths()
         {
-            string strDBPath = null, strConnString = this._ConnString;
+            string strDBPath = null, strConnString = _ConnString;
             RegistryKey RegKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
             RegistryKey RegQTINC = RegKey.OpenSubKey(@"Software\FennoVik, Inc.\Remote Backup\Settings");
 
