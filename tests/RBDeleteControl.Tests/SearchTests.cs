@@ -62,6 +62,9 @@ namespace RBDeleteControl.Tests
 
             Assert.Equal("5,1,3", Search(dlg, "*.*", "Documents", false));
             Assert.EndsWith(@",Exchange Server|Mailbox\John", TestCatalog.Listed(dlg, true));
+            TestCatalog.Exec(sClientDB, "UPDATE [Catalog] SET Plugin = 'Exchange Server 2010' WHERE ID = 3");
+            Search(dlg, "*.*", "Documents", false);
+            Assert.EndsWith(@",Exchange Server|Mailbox\John", TestCatalog.Listed(dlg, true));
             Assert.Empty(TestCatalog.Boxes);
             TestCatalog.Close(dlg);
         }

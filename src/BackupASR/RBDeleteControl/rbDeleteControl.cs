@@ -2113,7 +2113,7 @@ namespace RBDeleteControl
                         }
                         else if (sPlugIn.Length > 15)
                         {
-                            if (sPlugIn.Substring(1, 15) == "Exchange Server")
+                            if (sPlugIn.Substring(0, 15) == "Exchange Server")
                             {
                                 sSetName = "Exchange Server";
                                 sOrigName = MyReader.GetString(MyReader.GetOrdinal("File"));
