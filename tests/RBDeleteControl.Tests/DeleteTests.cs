@@ -110,12 +110,16 @@ namespace RBDeleteControl.Tests
                 string sFile2 = ftpServer.Stored(2, 2);
                 string sFile5 = ftpServer.Stored(1, 5);
                 string sFile8 = ftpServer.Stored(1, 8);
+                // a SQL Server database of a set with a user and no password
+                TestCatalog.Exec(sClientDB, "UPDATE SetNames SET SQLUser = '" + TestCatalog.Encrypt("sa") + "' WHERE ID = 1; UPDATE [Catalog] SET Plugin = 'SQL Server', [Delete] = -1 WHERE ID = 3");
+                string sFile3 = ftpServer.Stored(1, 3);
                 long lngLog = TestCatalog.LogLength();
 
                 rbDeleteControl rbSilent = new rbDeleteControl(true, "");
                 rbSilent.Start_Restore();
                 Assert.False(File.Exists(sFile1));
                 Assert.False(File.Exists(sFile2));
+                Assert.False(File.Exists(sFile3));
                 Assert.True(File.Exists(sFile5));
                 // a marked long path with no Filename, and its patch base
                 Assert.False(File.Exists(sFile8));

@@ -3181,7 +3181,7 @@ namespace RBDeleteControl
                             {
                                 strSQLUser = RBrestoreUI.DecryptString(oleReader5.GetString(oleReader5.GetOrdinal("SQLUser")));
                             }
-                            if (oleReader5.GetValue(oleReader5.GetOrdinal("SQLUser")) != System.DBNull.Value)
+                            if (oleReader5.GetValue(oleReader5.GetOrdinal("SQLPass")) != System.DBNull.Value)
                             {
                                 strSQLPass = RBrestoreUI.DecryptString(oleReader5.GetString(oleReader5.GetOrdinal("SQLPass")));
                             }
@@ -3821,7 +3821,7 @@ namespace RBDeleteControl
                                 sSQLUser = RBrestoreUI.DecryptString(oleReader5.GetString(oleReader5.GetOrdinal("SQLUser")));
                             }
 
-                            if (oleReader5.GetValue(oleReader5.GetOrdinal("SQLUser")) == System.DBNull.Value)
+                            if (oleReader5.GetValue(oleReader5.GetOrdinal("SQLPass")) == System.DBNull.Value)
                             {
                                 sSQLPass = "";
                             }
