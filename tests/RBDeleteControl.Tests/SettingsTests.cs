@@ -23,6 +23,7 @@ namespace RBDeleteControl.Tests
             Assert.Equal(new object[] { "Reprendre: Charger les fichiers marques ?" }, TestCatalog.Boxes.ToArray());
             Assert.Equal("fr-FR", dlg.GetCultureCode("French"));
             Assert.Equal("", dlg.GetCultureCode("Klingon"));
+            Assert.Equal("set1", dlg.FirstSlash("/set1"));
             Assert.True(dlg.GetSwitchDeleteStatus("LocalTransfer"));
             Assert.False(dlg.GetSwitchDeleteStatus("DLog"));
             TestCatalog.Close(dlg);

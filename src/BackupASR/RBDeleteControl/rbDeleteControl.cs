@@ -3880,7 +3880,7 @@ namespace RBDeleteControl
             {
                 if (strA.StartsWith("/"))
                 {   
-                    strResult = strA.Substring(0, strA.Length - 2);
+                    strResult = strA.Substring(1);
                 }
                 else
                 {
