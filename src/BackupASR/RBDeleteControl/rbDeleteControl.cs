@@ -3017,7 +3017,7 @@ namespace RBDeleteControl
 
                             if (iBaseStoreMethod == 0)
                             {
-                                sBaseStoreName = oleReader2.GetString(oleReader2.GetOrdinal("Filename")) + "." + sExt;
+                                sBaseStoreName = oleReader2.GetString(oleReader2.GetOrdinal("Filename")) + "." + sBaseExt;
                             }
                             else
                             {
@@ -3446,7 +3446,7 @@ namespace RBDeleteControl
 
                             if (iBaseStoreMethod == 0)
                             {
-                                sBaseStoreName = oleReader1.GetString(oleReader1.GetOrdinal("Filename")) + "." + sExt;
+                                sBaseStoreName = oleReader1.GetString(oleReader1.GetOrdinal("Filename")) + "." + sBaseExt;
                             }
                             else
                             {
@@ -3673,7 +3673,7 @@ namespace RBDeleteControl
 
                         if (iBaseStoreMethod == 0)
                         {
-                            sBaseStoreName = oleReader.GetString(oleReader.GetOrdinal("Filename")) + "." + sExt;
+                            sBaseStoreName = oleReader.GetString(oleReader.GetOrdinal("Filename")) + "." + sBaseExt;
                         }
                         else
                         {
