@@ -2388,6 +2388,7 @@ namespace RBDeleteControl
                 {
                     sPatchRefPath = oleReader2.GetString(0);
                 }
+                oleReader2.Close();
             }
             catch (Exception e)
             {
@@ -2434,6 +2435,7 @@ namespace RBDeleteControl
                 {
                     sRefPath = oleReader2.GetString(0);
                 }
+                oleReader2.Close();
             }
             catch (Exception e)
             {
@@ -2532,6 +2534,7 @@ namespace RBDeleteControl
                 {
                     dt = oleReader2.GetDateTime(0);
                 }
+                oleReader2.Close();
 
             }
             catch (Exception e)
@@ -2572,6 +2575,7 @@ namespace RBDeleteControl
                 {
                     blResult = true;
                 }
+                oleReader2.Close();
             }
             catch (Exception e)
             {
