@@ -22,6 +22,15 @@ namespace RBDeleteControl.Tests
             Assert.Equal("1", TestCatalog.Marked(sClientDB));
             TestCatalog.FileNode(dlg, 1).Parent.Checked = true;
             Assert.Equal("1,2,3,4,5", TestCatalog.Marked(sClientDB));
+
+            // a catalog that refuses the change: the user is told
+            TestCatalog.Exec(sClientDB, "CREATE TRIGGER trRefuse BEFORE UPDATE ON [Catalog] BEGIN SELECT RAISE(ABORT, 'refused'); END");
+            TestCatalog.FileNode(dlg, 3).Checked = false;
+            TestCatalog.FileNode(dlg, 3).Checked = true;
+            Assert.Equal(2, TestCatalog.Boxes.Count);
+            Assert.Equal(": Error in unmarking the file for delete", TestCatalog.Boxes[0]);
+            Assert.StartsWith(": Error in marking the file for delete, Error: ", (string)TestCatalog.Boxes[1]);
+            Assert.Equal("1,2,3,4,5", TestCatalog.Marked(sClientDB));
             TestCatalog.Close(dlg);
         }
 

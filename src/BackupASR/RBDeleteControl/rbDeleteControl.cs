@@ -2233,14 +2233,15 @@ namespace RBDeleteControl
                         }
                         oleCom.ExecuteNonQuery();
                     }
-                    else
+                    else if (ResetMarkedFile(lngID) == false)
                     {
-                        ResetMarkedFile(lngID);
+                        MessageBox.Show("Error in unmarking the file for delete");
                     }
                 }
             }
             catch (Exception E1)
             {
+                MessageBox.Show("Error in marking the file for delete, Error: " + E1.Message);
             }
         }
 
