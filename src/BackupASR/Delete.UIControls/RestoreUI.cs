@@ -540,8 +540,10 @@ namespace Delete.UIControls
         {
             try
             {
-                ServiceController scNTDS = new ServiceController("NTDS", sHost);
-                return scNTDS.Status == ServiceControllerStatus.Running;
+                using (ServiceController scNTDS = new ServiceController("NTDS", sHost))
+                {
+                    return scNTDS.Status == ServiceControllerStatus.Running;
+                }
             }
             catch (Exception e)
             {
